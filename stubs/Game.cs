@@ -159,7 +159,7 @@ public class MakeSystem : MonoBehaviour
     private int usemoney;
     private int useTime;
     private int[] thirdItemId = new int[3];
-    private bool itemWindowFix;
+    private bool itemWindowFix; // read by the mod through reflection
     private readonly Dictionary<int, int> madeItems = new Dictionary<int, int>();
 
     /// <summary>Builds the make window under this GameObject.</summary>
