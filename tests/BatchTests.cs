@@ -15,10 +15,7 @@ public class BatchTests : WorldTest
         Main.storeMakeItems.Clear();
         Items(World.MainActor)[second] = 2;
         DateFile.instance.itemsDate[World.MainMaterial][901] = "5";
-        Window.ShowMakeWindow();
-        Window.mianItemId = World.MainMaterial;
-        Window.secondItemId = second;
-        Window.UpdateMakeWindow();
+        Open(second);
         Window.makeItemTyp = makeItemTyp;
         Window.useResourceLevel = level;
         Main.itemNum = count;

@@ -11,8 +11,10 @@ public class MakeWindowTests : WorldTest
     {
     }
 
-    private static string ActiveState()
+    /// <summary>Redraws the costs and state through the game's step and gives the shown state texts.</summary>
+    private static string StateAfterUpdate()
     {
+        Window.UpdateUseResource();
         return string.Join("|", Window.makeStateBack.Where(back => back.gameObject.activeSelf).Select(back => back.gameObject.GetComponents<Text>()[0].text));
     }
 
@@ -122,30 +124,24 @@ public class MakeWindowTests : WorldTest
     public void MakeStatesFollowTheMaterialsSkillAndResources()
     {
         Window.ShowMakeWindow();
-        Assert.Contains("No main material", ActiveState());
+        Assert.Contains("No main material", StateAfterUpdate());
         Window.mianItemId = World.MainMaterial;
         DateFile.instance.itemsDate[World.MainMaterial][901] = "0";
-        Window.UpdateUseResource();
-        Assert.Contains("Worn out", ActiveState());
+        Assert.Contains("Worn out", StateAfterUpdate());
         DateFile.instance.itemsDate[World.MainMaterial][901] = "5";
-        Window.UpdateUseResource();
-        Assert.Contains("No second material", ActiveState());
+        Assert.Contains("No second material", StateAfterUpdate());
         Window.secondItemId = World.SecondMaterial;
         DateFile.instance.itemsDate[World.SecondMaterial][43] = "500";
-        Window.UpdateUseResource();
-        Assert.Contains("Skill too low", ActiveState());
+        Assert.Contains("Skill too low", StateAfterUpdate());
         DateFile.instance.itemsDate[World.SecondMaterial][43] = "40";
         Resources(World.MainActor)[5] = 0;
-        Window.UpdateUseResource();
-        Assert.Contains("Resources short", ActiveState());
+        Assert.Contains("Resources short", StateAfterUpdate());
         Resources(World.MainActor)[5] = 1000;
         Window.makeItemTyp = 0;
-        Window.UpdateUseResource();
-        Assert.Contains("Cannot be made", ActiveState());
+        Assert.Contains("Cannot be made", StateAfterUpdate());
         Assert.False(Window.startWorkButton[0].interactable);
         Window.makeItemTyp = 101;
-        Window.UpdateUseResource();
-        Assert.Contains("Ready to make", ActiveState());
+        Assert.Contains("Ready to make", StateAfterUpdate());
         Assert.True(Window.startWorkButton[0].interactable);
     }
 

@@ -66,12 +66,12 @@ public abstract class WorldTest
         return ActorMenu.instance.ActorResource(actorId);
     }
 
-    /// <summary>Opens the window and chooses the world's main and second materials.</summary>
-    protected static void Open()
+    /// <summary>Opens the window and chooses the world's main material and the given second material.</summary>
+    protected static void Open(int second = World.SecondMaterial)
     {
         Window.ShowMakeWindow();
         Window.mianItemId = World.MainMaterial;
-        Window.secondItemId = World.SecondMaterial;
+        Window.secondItemId = second;
         Window.UpdateMakeWindow();
     }
 
