@@ -92,7 +92,7 @@ namespace makeMore
             /// <summary>
             /// This caches the per-copy costs and make type from the game's private fields, so
             /// later patches can multiply them by itemNum. The count controls are shown only for
-            /// make type 0.
+            /// make type 0, and other types go back to a count of 1.
             /// </summary>
             public static void Postfix(MakeSystem __instance, ref int ___makeTyp, ref int ___useResourceTyp, ref int ___useResourceSize, ref int ___usemoney, ref int ___useTime, ref bool ___itemWindowFix)
             {
@@ -103,6 +103,7 @@ namespace makeMore
                 useTime = ___useTime;
                 makeTyp = ___makeTyp;
                 valid = true;
+                if (___makeTyp != 0) itemNum = 1;
                 showTotalCost(__instance);
                 if (___makeTyp == 0)
                 {
@@ -237,13 +238,12 @@ namespace makeMore
         {
             /// <summary>
             /// This runs before the game's GetItem, so the queued extra copies are given out
-            /// alongside the normal collection. With itemNum 1, nothing was queued, so it returns
-            /// early.
+            /// alongside the normal collection. With nothing queued, it returns early.
             /// </summary>
             public static void Prefix(MakeSystem __instance)
             {
                 if (!Main.enabled) return;
-                if (itemNum == 1) return;
+                if (storeMakeItems.Count == 0) return;
                 var mainActorId = DateFile.instance.MianActorID();
                 var mapPartId = HomeSystem.instance.homeMapPartId;
                 var mapPlaceId = HomeSystem.instance.homeMapPlaceId;
@@ -343,11 +343,15 @@ namespace makeMore
                     }
                     else
                     {
-                        // With skip off, materialNum keeps its previous value if the main actor
-                        // lacks the material.
+                        // With skip off, only the main actor's stock counts, and it is 0 when
+                        // the actor lacks the material.
                         if (mainActorItems.ContainsKey(materialId))
                         {
                             materialNum = mainActorItems[materialId];
+                        }
+                        else
+                        {
+                            materialNum = 0;
                         }
                     }
                 }
@@ -356,11 +360,12 @@ namespace makeMore
                     materialId = 0;
                     materialNum = 0;
                 }
-                // A maxNum of -1 means no cap is known. The label shows "- " in that case, and the
-                // add button then pins itemNum to 1.
+                // A maxNum of -1 means no cap is known. The label shows "- " in that case, and
+                // itemNum drops to 1, where the add button then pins it.
                 if (nowDuration == 0 || materialNum == 0)
                 {
                     maxNum = -1;
+                    itemNum = 1;
                 }
                 else
                 {

@@ -91,6 +91,18 @@ public class BatchTests : WorldTest
     }
 
     [Fact]
+    public void OtherMakeTypesMakeOneCopy()
+    {
+        Open();
+        Window.SetMakeWindow(1);
+        Open();
+        Assert.EndsWith(" / 20", Window.useResourceText[1].text);
+        Window.SetMakeItem();
+        Assert.Equal(200 - 20, Resources(World.MainActor)[1]);
+        Assert.False(Main.storeMakeItems.ContainsKey(World.Workshop));
+    }
+
+    [Fact]
     public void CollectingHandsTheQueueToTheMainActor()
     {
         Make(3);
@@ -100,7 +112,7 @@ public class BatchTests : WorldTest
     }
 
     [Fact]
-    public void CollectingElsewhereGoesToTheSharedHolderAndCountOneHandsOutNothing()
+    public void CollectingElsewhereGoesToTheSharedHolderAlsoAfterTheCountIsReset()
     {
         Make(3);
         DateFile.instance.mianPlaceId = 9;
@@ -111,7 +123,7 @@ public class BatchTests : WorldTest
         Make(3);
         Main.itemNum = 1;
         Window.GetItem();
-        Assert.True(Main.storeMakeItems.ContainsKey(World.Workshop));
+        Assert.Equal(4, Made(-999));
     }
 
     [Fact]

@@ -85,6 +85,11 @@ public class MakeWindowTests : WorldTest
         Main.settings.skip = false;
         Window.UpdateMakeWindow();
         Assert.Equal(2, Main.maxNum);
+        Items(World.MainActor).Remove(World.SecondMaterial);
+        Window.UpdateMakeWindow();
+        Assert.Equal(-1, Main.maxNum);
+        Assert.Equal(1, Main.itemNum);
+        Items(World.MainActor)[World.SecondMaterial] = 2;
 
         DateFile.instance.itemsDate[World.MainMaterial][901] = "1";
         Window.UpdateMakeWindow();
