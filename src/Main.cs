@@ -593,34 +593,34 @@ namespace makeMore
             var buildId = HomeSystem.instance.homeMapbuildingIndex;
             var mainActorId = DateFile.instance.MianActorID();
             DateFile.instance.SetHomeBuildingValue(mapPartId, mapPlaceId, buildId, 9, ms.makeItemTyp);
-            bool flag = false;
+            bool hasMatchingNeighbour = false;
             // The bonus step below needs a neighbouring building whose base type matches this make
             // type.
             foreach (int index in HomeSystem.instance.GetBuildingNeighbor(mapPartId, mapPlaceId, buildId, 1))
             {
                 if (DateFile.instance.homeBuildingsDate[mapPartId][mapPlaceId].ContainsKey(index))
                 {
-                    int num4 = DateFile.instance.homeBuildingsDate[mapPartId][mapPlaceId][index][0];
-                    if (num4 > 0 && int.Parse(DateFile.instance.basehomePlaceDate[num4][79]) == ms.baseMakeTyp)
+                    int neighbourBaseId = DateFile.instance.homeBuildingsDate[mapPartId][mapPlaceId][index][0];
+                    if (neighbourBaseId > 0 && int.Parse(DateFile.instance.basehomePlaceDate[neighbourBaseId][79]) == ms.baseMakeTyp)
                     {
-                        flag = true;
+                        hasMatchingNeighbour = true;
                         break;
                     }
                 }
             }
-            int num3 = ms.GetSkillLevel(ms.baseMakeTyp, mainActorId, true);
-            int num = num3 + int.Parse(DateFile.instance.GetItemDate(ms.mianItemId, 42, true));
-            int num5 = int.Parse(DateFile.instance.baseSkillDate[ms.baseMakeTyp - 1][14]);
-            var i = int.Parse(DateFile.instance.GetItemDate(ms.secondItemId, 8, true));
-            var baseSkill1 = ms.GetItemNeedSkillValue(ms.secondItemId, ms.baseMakeTyp, mapPartId, mapPlaceId, buildId, false) + i * 20;
-            var baseSkill2 = baseSkill1 + (i + 1) * 20;
+            int skillLevel = ms.GetSkillLevel(ms.baseMakeTyp, mainActorId, true);
+            int skillValue = skillLevel + int.Parse(DateFile.instance.GetItemDate(ms.mianItemId, 42, true));
+            int resourceLevelStep = int.Parse(DateFile.instance.baseSkillDate[ms.baseMakeTyp - 1][14]);
+            var grade = int.Parse(DateFile.instance.GetItemDate(ms.secondItemId, 8, true));
+            var baseSkill1 = ms.GetItemNeedSkillValue(ms.secondItemId, ms.baseMakeTyp, mapPartId, mapPlaceId, buildId, false) + grade * 20;
+            var baseSkill2 = baseSkill1 + (grade + 1) * 20;
             // For make types 1501 and 1502, the grade offset comes from skill level divided by
             // maxFoodLevel, capped at 7. The skill thresholds are then recomputed for that stepped
             // item.
             if (ms.makeItemTyp == 1501 || ms.makeItemTyp == 1502)
             {
-                i = Mathf.Max(Mathf.Min(num3 / ms.maxFoodLevel, 7) - i, 0);
-                int NeedItemId = ms.secondItemId + i;
+                grade = Mathf.Max(Mathf.Min(skillLevel / ms.maxFoodLevel, 7) - grade, 0);
+                int NeedItemId = ms.secondItemId + grade;
                 var starNeed = int.Parse(DateFile.instance.GetItemDate(NeedItemId, 8, true));
                 baseSkill1 = ms.GetItemNeedSkillValue(NeedItemId, ms.baseMakeTyp, mapPartId, mapPlaceId, buildId, false) + starNeed * 20;
                 baseSkill2 = baseSkill1 + (starNeed + 1) * 20;
@@ -629,76 +629,75 @@ namespace makeMore
             {
                 // For make type 901, a base value of 6 gives Clamp(2, 0, 3), which is 2. For other
                 // types, the same 6 gives Clamp(4, 0, 6), which is 4.
-                i = Mathf.Clamp(i / 2 - 1, 0, 3);
+                grade = Mathf.Clamp(grade / 2 - 1, 0, 3);
             }
             else
             {
-                i = Mathf.Clamp(i - 2, 0, 6);
+                grade = Mathf.Clamp(grade - 2, 0, 6);
             }
             // Each threshold met raises the result grade by one. The second step also needs the
             // matching neighbour, double the resource level, and the higher skill value.
-            if (ms.useResourceLevel >= num5 * 10 && num >= baseSkill1)
+            if (ms.useResourceLevel >= resourceLevelStep * 10 && skillValue >= baseSkill1)
             {
-                i++;
+                grade++;
             }
-            if (flag && ms.useResourceLevel >= num5 * 20 && num >= baseSkill2)
+            if (hasMatchingNeighbour && ms.useResourceLevel >= resourceLevelStep * 20 && skillValue >= baseSkill2)
             {
-                i++;
+                grade++;
             }
-            bool flag2 = ms.secondItemId == 5003 && ms.makeItemTyp == 801;
-            if (flag2)
+            bool noBonus = ms.secondItemId == 5003 && ms.makeItemTyp == 801;
+            if (noBonus)
             {
-                i = 0;
+                grade = 0;
             }
-            int num6 = int.Parse(DateFile.instance.GetItemDate(ms.secondItemId, 48, true));
-            string[] array = DateFile.instance.makeItemDate[ms.makeItemTyp][num6].Split(new char[]
+            int makeItemIndex = int.Parse(DateFile.instance.GetItemDate(ms.secondItemId, 48, true));
+            string[] baseItemIds = DateFile.instance.makeItemDate[ms.makeItemTyp][makeItemIndex].Split(new char[]
             {
                 '|'
             });
-            int num8 = int.Parse(array[Random.Range(0, array.Length)]);
+            int baseItemId = int.Parse(baseItemIds[Random.Range(0, baseItemIds.Length)]);
             // makePower raises the two MakeNewItem arguments from 50 and 20 to 999 and 100.
-            int num10 = DateFile.instance.MakeNewItem(num8 + i, 0, 0, (!DateFile.instance.makePower) ? 50 : 999, (!DateFile.instance.makePower) ? 20 : 100);
-            int num11 = 0;
-            int num12 = 0;
-            if (!flag2)
+            int madeItemId = DateFile.instance.MakeNewItem(baseItemId + grade, 0, 0, (!DateFile.instance.makePower) ? 50 : 999, (!DateFile.instance.makePower) ? 20 : 100);
+            int sideItemId = 0;
+            int skillSideItemId = 0;
+            if (!noBonus)
             {
-                int num13 = int.Parse(DateFile.instance.GetItemDate(ms.secondItemId, 52, true));
+                int materialSideItemId = int.Parse(DateFile.instance.GetItemDate(ms.secondItemId, 52, true));
                 // A side item from field 52 is always granted under makePower. Otherwise the
                 // percent chance is (10 - its field 8) * 10, e.g. field 8 of 7 gives 30%.
-                if (num13 != 0 && (DateFile.instance.makePower || Random.Range(0, 100) < (10 - int.Parse(DateFile.instance.GetItemDate(num13, 8, true))) * 10))
+                if (materialSideItemId != 0 && (DateFile.instance.makePower || Random.Range(0, 100) < (10 - int.Parse(DateFile.instance.GetItemDate(materialSideItemId, 8, true))) * 10))
                 {
-                    num11 = num13;
+                    sideItemId = materialSideItemId;
                 }
-                int num14 = int.Parse(DateFile.instance.GetItemDate(num10, 41, true)) - 1;
-                int num15 = int.Parse(DateFile.instance.baseSkillDate[num14][16]);
-                if (num15 > 0 && DateFile.instance.makePower)
+                int skillIndex = int.Parse(DateFile.instance.GetItemDate(madeItemId, 41, true)) - 1;
+                int skillSideItemChance = int.Parse(DateFile.instance.baseSkillDate[skillIndex][16]);
+                if (skillSideItemChance > 0 && DateFile.instance.makePower)
                 {
-                    num15 = 100;
+                    skillSideItemChance = 100;
                 }
                 // A second side item is rolled from the skill table. Its grade is the made item's
                 // field 8, minus 1, minus a random 0–2, clamped to 0–8.
-                if (Random.Range(0, 100) < num15)
+                if (Random.Range(0, 100) < skillSideItemChance)
                 {
-                    num12 = DateFile.instance.MakeNewItem(int.Parse(DateFile.instance.baseSkillDate[num14][15]) + Mathf.Clamp(int.Parse(DateFile.instance.GetItemDate(num10, 8, true)) - 1 - Random.Range(0, 3), 0, 8), 0, 0, 50, 20);
+                    skillSideItemId = DateFile.instance.MakeNewItem(int.Parse(DateFile.instance.baseSkillDate[skillIndex][15]) + Mathf.Clamp(int.Parse(DateFile.instance.GetItemDate(madeItemId, 8, true)) - 1 - Random.Range(0, 3), 0, 8), 0, 0, 50, 20);
                 }
             }
-            int buildid = HomeSystem.instance.homeMapbuildingIndex;
-            foreach (var itemId in new int[] { num10, num11, num12 })
+            foreach (var itemId in new int[] { madeItemId, sideItemId, skillSideItemId })
             {
-                if (!Main.storeMakeItems.ContainsKey(buildid))
+                if (!Main.storeMakeItems.ContainsKey(buildId))
                 {
-                    Main.storeMakeItems.Add(buildid, new Dictionary<int, int>());
+                    Main.storeMakeItems.Add(buildId, new Dictionary<int, int>());
                 }
-                if (Main.storeMakeItems[buildid].ContainsKey(itemId))
+                if (Main.storeMakeItems[buildId].ContainsKey(itemId))
                 {
-                    Main.storeMakeItems[buildid][itemId] += 1;
+                    Main.storeMakeItems[buildId][itemId] += 1;
                 }
                 else
                 {
-                    Main.storeMakeItems[buildid].Add(itemId, 1);
+                    Main.storeMakeItems[buildId].Add(itemId, 1);
                 }
             }
-            return new[] { num10, num11, num12 };
+            return new[] { madeItemId, sideItemId, skillSideItemId };
         }
 
         /// <summary>
