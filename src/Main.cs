@@ -708,9 +708,9 @@ namespace makeMore
         /// </summary>
         public static bool showTotalCost(MakeSystem ms)
         {
-            bool flag = true;
-            int[] act_res = ActorMenu.instance.ActorResource(DateFile.instance.MianActorID());
-            for (int i = 0; i < (int)ms.useResource.Length; i++)
+            bool enough = true;
+            int[] actorResources = ActorMenu.instance.ActorResource(DateFile.instance.MianActorID());
+            for (int i = 0; i < ms.useResource.Length; i++)
             {
                 if (ms.useResource[i].activeSelf)
                 {
@@ -719,27 +719,27 @@ namespace makeMore
                     // rewritten with a single '/', a later call leaves that text unchanged.
                     if (ms.useResourceText[i].text.Split(new char[] { '/' }).Length == 3)
                     {
-                        if (cost * itemNum > act_res[i])
+                        if (cost * itemNum > actorResources[i])
                         {
-                            flag = false;
-                            ms.useResourceText[i].text = string.Format("{0} / {1}", DateFile.instance.SetColoer(10004, act_res[i].ToString(), false), cost * itemNum);
+                            enough = false;
+                            ms.useResourceText[i].text = string.Format("{0} / {1}", DateFile.instance.SetColoer(10004, actorResources[i].ToString(), false), cost * itemNum);
                         }
                         else
                         {
-                            ms.useResourceText[i].text = string.Format("{0} / {1}", DateFile.instance.SetColoer(20004, act_res[i].ToString(), false), cost * itemNum);
+                            ms.useResourceText[i].text = string.Format("{0} / {1}", DateFile.instance.SetColoer(20004, actorResources[i].ToString(), false), cost * itemNum);
                         }
                     }
                 }
             }
             // itemWindowFix is private, so it is read through reflection. When it is set, the
             // skill requirement counts as 0.
-            var pField = ms.GetType().GetField("itemWindowFix", BindingFlags.Instance | BindingFlags.NonPublic);
-            bool flag4 = (bool)pField.GetValue(ms);
+            var itemWindowFixField = ms.GetType().GetField("itemWindowFix", BindingFlags.Instance | BindingFlags.NonPublic);
+            bool itemWindowFix = (bool)itemWindowFixField.GetValue(ms);
             //点击开始制作
-            bool flag5 = false;
-            int num8 = ms.GetSkillLevel(ms.baseMakeTyp, DateFile.instance.MianActorID(), true) + int.Parse(DateFile.instance.GetItemDate(ms.mianItemId, 42, true));
-            int num9 = flag4 ? 0 : ms.GetItemNeedSkillValue(ms.secondItemId, ms.baseMakeTyp, HomeSystem.instance.homeMapPartId, HomeSystem.instance.homeMapPlaceId, HomeSystem.instance.homeMapbuildingIndex, true);
-            int num10 = (ms.secondItemId <= 0) ? 0 : Mathf.Max(int.Parse(DateFile.instance.GetItemDate(ms.secondItemId, 43, true)) - num9, 0);
+            bool canStart = false;
+            int skillValue = ms.GetSkillLevel(ms.baseMakeTyp, DateFile.instance.MianActorID(), true) + int.Parse(DateFile.instance.GetItemDate(ms.mianItemId, 42, true));
+            int itemNeedSkillValue = itemWindowFix ? 0 : ms.GetItemNeedSkillValue(ms.secondItemId, ms.baseMakeTyp, HomeSystem.instance.homeMapPartId, HomeSystem.instance.homeMapPlaceId, HomeSystem.instance.homeMapbuildingIndex, true);
+            int needSkill = (ms.secondItemId <= 0) ? 0 : Mathf.Max(int.Parse(DateFile.instance.GetItemDate(ms.secondItemId, 43, true)) - itemNeedSkillValue, 0);
             if (ms.mianItemId <= 0)
             {
                 ms.makeStateBack[1].gameObject.SetActive(true);
@@ -761,14 +761,14 @@ namespace makeMore
                 ms.makeStateText[2].text = DateFile.instance.SetColoer(20008, DateFile.instance.massageDate[7012][1].Split(new char[] { '|' })[0], false);
                 ms.buttonMassage = DateFile.instance.massageDate[658][2].Split(new char[] { '|' })[1] + "\n";
             }
-            else if (num8 < num10)
+            else if (skillValue < needSkill)
             {
                 ms.makeStateBack[2].gameObject.SetActive(true);
                 ms.makeStateBack[2].color = new Color(1f, 0f, 0f, ms.makeStateBack[2].color.a);
                 ms.makeStateText[2].text = DateFile.instance.SetColoer(20010, DateFile.instance.massageDate[7012][2].Split(new char[] { '|' })[1], false);
                 ms.buttonMassage = DateFile.instance.massageDate[658][2].Split(new char[] { '|' })[3] + "\n";
             }
-            else if (!flag)
+            else if (!enough)
             {
                 ms.makeStateBack[3].gameObject.SetActive(true);
                 ms.makeStateBack[3].color = new Color(1f, 0f, 0f, ms.makeStateBack[3].color.a);
@@ -792,11 +792,11 @@ namespace makeMore
                 ms.makeStateText[0].text = DateFile.instance.SetColoer(20005, DateFile.instance.massageDate[7012][4], false);
                 if (ms.mianItemId != 0)
                 {
-                    flag5 = true;
+                    canStart = true;
                 }
             }
-            ms.startWorkButton[0].interactable = flag5;
-            return flag;
+            ms.startWorkButton[0].interactable = canStart;
+            return enough;
         }
 
         /// <summary>
@@ -805,7 +805,7 @@ namespace makeMore
         /// </summary>
         public static void RemoveAllUseResourceLevel(MakeSystem ms)
         {
-            for (int i = 0; i < (int)ms.useResourceLevelHolder.Length; i++)
+            for (int i = 0; i < ms.useResourceLevelHolder.Length; i++)
             {
                 for (int j = 0; j < ms.useResourceLevelHolder[i].childCount; j++)
                 {
