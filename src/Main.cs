@@ -154,7 +154,6 @@ namespace makeMore
             public static bool Prefix(ref int actorId, ref int itemId, ref int __result)
             {
                 if (!Main.enabled) return true;
-                int result = 1;
                 if (DateFile.instance.actorItemsDate.ContainsKey(actorId) && DateFile.instance.actorItemsDate[actorId].ContainsKey(itemId))
                 {
                     __result = int.Parse(DateFile.instance.GetItemDate(itemId, 6, true)) != 0 ? DateFile.instance.actorItemsDate[actorId][itemId] : 1;
@@ -165,7 +164,7 @@ namespace makeMore
                 }
                 else
                 {
-                    __result = result;
+                    __result = 1;
                 }
                 return false;
             }
