@@ -237,12 +237,12 @@ namespace makeMore
         {
             /// <summary>
             /// This runs before the game's GetItem, so the queued extra copies are given out
-            /// alongside the normal collection. With nothing queued, it returns early.
+            /// alongside the normal collection. With nothing queued for this building, it hands
+            /// out nothing.
             /// </summary>
             public static void Prefix(MakeSystem __instance)
             {
                 if (!Main.enabled) return;
-                if (storeMakeItems.Count == 0) return;
                 var mainActorId = DateFile.instance.MianActorID();
                 var mapPartId = HomeSystem.instance.homeMapPartId;
                 var mapPlaceId = HomeSystem.instance.homeMapPlaceId;
